@@ -57,7 +57,7 @@ namespace GameServer
             SetBalance("", startCurrency, false, null);
         }
 
-        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
         {
             // This copy must come before the in-place change. Without it, previous and new would
             // be one object and every delta would be zero.
@@ -73,7 +73,7 @@ namespace GameServer
             }
         }
 
-        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
         {
             CurrencyDict prevBalance = new CurrencyDict(this.balance);
             balance.SubtractCurrency(currencyChange);

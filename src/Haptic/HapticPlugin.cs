@@ -2,6 +2,13 @@ using UnityEngine;
 
 namespace Haptic {
     /// <summary>
+    /// Kinds of haptic feedback a device may play.
+    /// </summary>
+    public enum FeedBackType
+    {
+    }
+
+    /// <summary>
     /// A <c>HapticPlugin</c> instance contains all the interfaces to the haptic vibration.
     /// </summary>
     public static class HapticPlugin

@@ -77,6 +77,41 @@ namespace dortelor.tech {
 	}
 
 	/// <summary>
+	/// Carries the key that was refused so handlers can read it without parsing the message.
+	/// </summary>
+	public class hhArgumentException< TKey > : ArgumentException {
+	
+		public TKey Key {
+			get;
+			private set;
+		}
+
+		/// <summary>
+		/// Instance initialiser.
+		/// </summary>
+		public hhArgumentException( TKey key, ArgumentException ex )
+		: base( "Key='" + key + "'.  " + ex.Message, ex.InnerException ) {
+			this.Key = key;
+		}
+
+	}
+
+	/// <summary>
+	/// Lookups that fall back to a default instead of throwing.
+	/// </summary>
+	public static class hhDictionaryExtensions {
+
+		/// <summary>
+		/// Returns the value for key, or defaultValue when the key is absent.
+		/// </summary>
+		public static TVal get< TKey, TVal >( this IDictionary< TKey, TVal > dictionary, TKey key, TVal defaultValue ) {
+			TVal value;
+			return dictionary.TryGetValue( key, out value ) ? value : defaultValue;
+		}
+
+	}
+
+	/// <summary>
 	/// Dictionary whose errors report the offending key.
 	/// </summary>
 	[ DebuggerDisplay( "Count = {Count}" ) ]
