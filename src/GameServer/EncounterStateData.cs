@@ -41,12 +41,13 @@ namespace GameServer
 		}
 		/// <summary>
 		/// Activates the encounter at difficultyIndex + 1, which must already be in Active. It then
-		/// previews the following difficulty unless that would be Count.
+		/// previews the following difficulty unless that would be Count. Once the last difficulty
+		/// is active, nothing changes.
 		/// </summary>
 		public void AddNewEncounter(CommandContext context)
 		{
 			int upperLimit = (int)Encounter.EncounterDifficulty.Count;
-			if (difficultyIndex == upperLimit)
+			if (difficultyIndex + 1 == upperLimit)
 			{
 				return;
 			}

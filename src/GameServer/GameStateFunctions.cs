@@ -256,7 +256,7 @@ namespace GameServer
 		}
 		
 		/// <summary>
-		/// Goal always reports one ready crate whether or not one is queued; unknown types assert
+		/// Goal reports one ready crate when it can be opened, else none; unknown types assert
 		/// and return 0.
 		/// </summary>
 		public int GetReadyCrateCount( string crateType )
@@ -269,7 +269,7 @@ namespace GameServer
 					return GetCrateCurrentQueueSize( crateType );
 				
 				case "Goal":
-					return 1;
+					return CanOpenGoalCrate() ? 1 : 0;
 				
 				default:
 					Util.Debug.Assert( false, string.Format( "Unknown crate type '{0}'", crateType ) );

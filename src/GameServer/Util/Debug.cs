@@ -28,8 +28,7 @@ namespace GameServer.Util
             }
             else
             {
-                // A non-string format is passed as null, not as its ToString.
-                Debug.output(format as string);
+                Debug.output(format?.ToString());
             }
         }
 
