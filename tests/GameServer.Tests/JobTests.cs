@@ -59,6 +59,24 @@ namespace GameServer.Tests
         }
 
         [Fact]
+        public void RewardCards_AreDrawnFromTheDivisionPoolByRarity()
+        {
+            var p = new Player(tweak: t => t.cards.Cards["Hero004"].Enabled = false);
+            var blacklist = new List<string> { "Hero002" };
+
+            var pool = RewardFunctions.BuildCardListForDivision(p.Tuning.cards, blacklist, 1);
+            Assert.Equal(new[] { "Hero001", "Hero003", "Hero005", "Hero006" }, pool);
+            Assert.Equal(new[] { "Hero001", "Hero003" }, RewardFunctions.BuildCardListForDivision(p.Tuning.cards, blacklist, 0));
+
+            var r = new hhRandom(7);
+            var exclude = new[] { "Hero001" };
+            var drawn = Enumerable.Range(0, 40).Select(i => RewardFunctions.GetRandomCard(p.Tuning.cards, 0, pool, exclude, r)).Distinct().OrderBy(c => c);
+            Assert.Equal(new[] { "Hero003", "Hero005" }, drawn);
+            Assert.Equal("Hero006", RewardFunctions.GetWeightedRandomCard(p.Gs.Cards, p.Tuning.cards, p.Tuning.crates, 1, pool, exclude, r));
+            Assert.Throws<InvalidCommandException>(() => RewardFunctions.GetRandomCard(p.Tuning.cards, 2, pool, exclude, r));
+        }
+
+        [Fact]
         public void Wallet_GrantsReportsDeltasAndAnswersCanAfford()
         {
             var p = new Player();
