@@ -153,8 +153,10 @@ namespace GameServer.Tests
         public void GoalCrate_OpensOnlyOnceItsGoalIsMet()
         {
             var p = new Player();
+            Assert.Equal(0, p.Crates.GetReadyCrateCount("Goal"));
             p.Run(new CommandApi.AddGoalCrate());
             Assert.Equal(CrateStateData.GoalTypes.DefeatEnemies, p.Crates.GetMissionCrateGoalType());
+            Assert.Equal(0, p.Crates.GetReadyCrateCount("Goal"));
 
             Assert.Empty(p.Run(new CommandApi.OpenGoalCrate()).currency);
             Assert.Equal(1, p.Crates.GetCrateCurrentQueueSize("Goal"));
@@ -168,6 +170,7 @@ namespace GameServer.Tests
             Assert.Equal(3, progress);
             Assert.Equal(3, target);
             Assert.True(p.Crates.CanOpenCrateType("Goal"));
+            Assert.Equal(1, p.Crates.GetReadyCrateCount("Goal"));
 
             var rewards = p.Run(new CommandApi.OpenGoalCrate());
             Assert.Equal(200, rewards.currency["Gold"]);
@@ -333,12 +336,13 @@ namespace GameServer.Tests
             {
                 Util.Debug.Log("{0} + {1}", 1, 2);
                 Util.Debug.Log("plain {0}");
+                Util.Debug.Log(42);
             }
             finally
             {
                 Util.Debug.output -= record;
             }
-            Assert.Equal(new[] { "1 + 2", "plain {0}" }, lines);
+            Assert.Equal(new[] { "1 + 2", "plain {0}", "42" }, lines);
 
             Util.Debug.Assert(true, "fine");
             Assert.Equal("broken", Assert.Throws<InvalidCommandException>(() => Util.Debug.Assert(false, "broken")).Message);

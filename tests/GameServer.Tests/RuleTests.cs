@@ -308,36 +308,5 @@ namespace GameServer.Tests
             Assert.Equal(before, JsonConvert.SerializeObject(p.Gs.Encounters));
             Assert.Equal(5, p.Encounters.GetLatestDifficultyIndex());
         }
-
-        [Fact]
-        public void DebugLog_PassesTheTextOfAFormatThatIsNoString()
-        {
-            var lines = new List<string>();
-            System.Action<string> record = lines.Add;
-            Util.Debug.output += record;
-            try
-            {
-                Util.Debug.Log(42);
-            }
-            finally
-            {
-                Util.Debug.output -= record;
-            }
-            Assert.Equal(new[] { "42" }, lines);
-        }
-
-        [Fact]
-        public void GoalCrate_IsReadyOnlyWhenItCanBeOpened()
-        {
-            var p = new Player();
-            Assert.Equal(0, p.Crates.GetReadyCrateCount("Goal"));
-            p.Run(new CommandApi.AddGoalCrate());
-            Assert.Equal(0, p.Crates.GetReadyCrateCount("Goal"));
-            for (int i = 0; i < 3; i++)
-            {
-                p.Run(new CommandApi.GoalCrateLogEnemyDefeated(BlockType.Block1));
-            }
-            Assert.Equal(1, p.Crates.GetReadyCrateCount("Goal"));
-        }
     }
 }
