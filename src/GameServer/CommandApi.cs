@@ -699,9 +699,9 @@ namespace GameServer
                 TimeSpan nextEnergyTime = commandTime - energyFunctions.GetNextEnergyTime();
                 // Whole elapsed intervals since the next-energy time, plus one for that point
                 // itself. With TimeToNext 300 and 650 seconds elapsed, 650/300 = 2, so the
-                // expected delta is 3. Integer division truncates toward zero, so anything less
-                // than one full interval late still counts as 1.
-                int calculatedDelta = (int)nextEnergyTime.TotalSeconds / context.tuning.energy.TimeToNext + 1;
+                // expected delta is 3. The quotient is floored, so a claim before the next-energy
+                // time counts 0 or less.
+                int calculatedDelta = (int)Math.Floor(nextEnergyTime.TotalSeconds / context.tuning.energy.TimeToNext) + 1;
 
                 // The client's claimed delta must equal the server's own count exactly; a larger
                 // or smaller claim is rejected rather than clamped.
@@ -710,8 +710,7 @@ namespace GameServer
                     throw new InvalidCommandException($"Energy Delta Mismatch!: Provided {delta} vs. Calculcated {calculatedDelta}!");
                 }
 
-                // Only reachable when the next-energy time lies far enough ahead of commandTime
-                // that the truncated quotient is -1.
+                // Reached when the claim comes less than one interval before the next-energy time.
                 if (delta == 0)
                 {
                     throw new InvalidCommandException($"Zero Energy Delta");

@@ -74,7 +74,7 @@ namespace GameServer
 					}
 					else
 					{
-						Util.Debug.Assert( true, "Invalid crate " + crateKey );
+						Util.Debug.Assert( false, "Invalid crate " + crateKey );
 					}
 				}
 			}

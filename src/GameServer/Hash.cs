@@ -29,12 +29,18 @@ namespace GameServer
 
         public static string md5(string input)
         {
-            return HashString(MD5.Create(), input);
+            using (HashAlgorithm hashAlgo = MD5.Create())
+            {
+                return HashString(hashAlgo, input);
+            }
         }
 
         public static string sha1(string input)
         {
-            return HashString(SHA1.Create(), input);
+            using (HashAlgorithm hashAlgo = SHA1.Create())
+            {
+                return HashString(hashAlgo, input);
+            }
         }
     }
 }

@@ -234,6 +234,11 @@ namespace GameServer.Tests
                 p = new Player();
                 p.Run(new CommandApi.Debug_GrantCurrency(new CurrencyDict("Energy", -4)));
             }
+            // A claim before the next energy is due is refused.
+            using (new ServerTime.FreezeGun(Player.T0.AddSeconds(100)))
+            {
+                Assert.Throws<InvalidCommandException>(() => p.Run(new CommandApi.SetEnergyCount(1)));
+            }
 
             // The next energy is due at T0 + 300 s; 650 s later two more intervals have passed.
             using (new ServerTime.FreezeGun(Player.T0.AddSeconds(950)))
