@@ -582,7 +582,7 @@ namespace GameServer
                                 }
                             }
 
-                            gs.Encounters.Active[difficulty].UpdateCurrentBattleIndex(1);;
+                            gs.Encounters.Active[difficulty].UpdateCurrentBattleIndex(1);
                         }
                         else //grant only the regular currency rewards for the skipped battle
                         {

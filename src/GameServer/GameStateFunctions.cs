@@ -229,7 +229,7 @@ namespace GameServer
 			var ticksPassed = currentTime.Ticks - prevTime;
 			var waitTime = tuningCrates.CrateTypes[ crateType ].WaitTime;
 			
-			return waitTime.Ticks - ticksPassed;;
+			return waitTime.Ticks - ticksPassed;
 		}
 
 		// How far are we towards opening the Goal Crate?
@@ -728,19 +728,19 @@ namespace GameServer
 			var sequence = GetCurrentSequenceName();
 			
             var copy = new List<List<string>> ( tuning.tutorial.Steps.StepData[ sequence ].DialogDescriptions );
-			return copy;;
+			return copy;
 		}
 
 		public List<List<string>> GetSequenceDialogs( string sequenceName )
 		{
 			var copy = new List<List<string>> ( tuning.tutorial.Steps.StepData[ sequenceName ].DialogDescriptions );
-			return copy;;
+			return copy;
 		}
 		
 		public HashSet<int> GetTilePositionsToFocus( string sequenceName )
 		{
             var copy = new HashSet<int>( tuning.tutorial.Steps.StepData[ sequenceName ].MatchBlockIndexesToFocus );
-			return copy;;
+			return copy;
 		}
 		
 		public string GetTutorialTooltipString( string sequenceName )
