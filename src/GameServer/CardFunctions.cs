@@ -105,12 +105,12 @@ namespace GameServer
         /// <summary>
         /// Reports false, instead of throwing, for unowned cards and for levels with no price.
         /// </summary>
-        public void CanAffordUpgrade(string cardId, out bool currency)
+        public void CanAffordUpgrade(string cardId, out bool canAfford)
         {
             CardsStateData.Card card;
             if (!gs.Cards.Owned.TryGetValue(cardId, out card))
             {
-                currency = false;
+                canAfford = false;
                 return;
             }
 
@@ -118,11 +118,11 @@ namespace GameServer
 
             if (requirement.Price != null)
             {
-                currency = gs.Currency.balance.SufficientFunds(requirement.Price);
+                canAfford = gs.Currency.balance.SufficientFunds(requirement.Price);
             }
             else
             {
-                currency = false;
+                canAfford = false;
             }
         }
 

@@ -86,12 +86,12 @@ namespace GameServer
                 if (!gs.Cards.Owned.TryGetValue(cardId, out card))
                     throw new InvalidCommandException($"Could not find card '{cardId}'.");
 
-                bool currency;
+                bool canAfford;
                 // The out flag is false when the card is unowned or the tuning has no price for
                 // its rarity and level. So a card past the last requirement can never level up
                 // here.
-                cardFunctions.CanAffordUpgrade(cardId, out currency);
-                if (!currency)
+                cardFunctions.CanAffordUpgrade(cardId, out canAfford);
+                if (!canAfford)
                 {
                     throw new InvalidCommandException($"Not enough currency '{cardId}'.");
                 }
@@ -183,10 +183,10 @@ namespace GameServer
         {
             override internal GrantedRewards Execute(GameStateData gs, CommandContext context)
             {
-                GrantedRewards d = new GrantedRewards();
-                d.SetCurrency(new CurrencyDict());
-                CrateFunctions.Create(gs, context.tuning).OpenCrateHelper(context, commandTime, "Free", ref d);
-                return d;
+                GrantedRewards granted = new GrantedRewards();
+                granted.SetCurrency(new CurrencyDict());
+                CrateFunctions.Create(gs, context.tuning).OpenCrateHelper(context, commandTime, "Free", ref granted);
+                return granted;
             }
         }
 
@@ -207,8 +207,8 @@ namespace GameServer
 
             internal override GrantedRewards Execute(GameStateData gs, CommandContext context)
             {
-                GrantedRewards d = new GrantedRewards();
-                d.SetCurrency(new CurrencyDict());
+                GrantedRewards granted = new GrantedRewards();
+                granted.SetCurrency(new CurrencyDict());
 
                 string crateType = "Goal";
 
@@ -217,9 +217,9 @@ namespace GameServer
                 // result holds an empty currency dictionary.
                 if (missionCrate != null && missionCrate.Progress >= missionCrate.Target)
                 {
-                    CrateFunctions.Create(gs, context.tuning).OpenCrateHelper(context, commandTime, crateType, ref d);
+                    CrateFunctions.Create(gs, context.tuning).OpenCrateHelper(context, commandTime, crateType, ref granted);
                 }
-                return d;
+                return granted;
             }
         }
 
@@ -623,9 +623,9 @@ namespace GameServer
                     // Activation and the location update below run either way.
                     gs.Encounters.Active[difficulty].Reset(context);
                 }
-                int difficultyDelta = (int)difficulty;
+                int difficultyIndex = (int)difficulty;
                 //Set this as active if we didn't have high encounter, which sets story encounter
-                if (gs.Encounters.difficultyIndex >= difficultyDelta)
+                if (gs.Encounters.difficultyIndex >= difficultyIndex)
                 {
                     gs.Encounters.Active[difficulty].SetEncounterActive();
                 }
@@ -817,19 +817,19 @@ namespace GameServer
                 {
                     gs.Tutorial.isComplete = true;
 
-                    EncounterReward edgePayout = context.tuning.tutorial.CompletionReward;
-                    if (edgePayout.Currency != null)
+                    EncounterReward reward = context.tuning.tutorial.CompletionReward;
+                    if (reward.Currency != null)
                     {
-                        CurrencyDict edgeCurrencyGranted = new CurrencyDict(edgePayout.Currency);
-                        gs.Currency.balance.AddCurrency(edgeCurrencyGranted);
+                        CurrencyDict currencyGranted = new CurrencyDict(reward.Currency);
+                        gs.Currency.balance.AddCurrency(currencyGranted);
                     }
 
-                    if (edgePayout.Cards != null)
+                    if (reward.Cards != null)
                     {
                         // This GrantedRewards is never returned, so cards granted here are not
                         // reported to the caller.
                         GrantedRewards granted = new GrantedRewards();
-                        foreach (string c in edgePayout.Cards)
+                        foreach (string c in reward.Cards)
                         {
                             if (!gs.Cards.Owned.ContainsKey(c))
                             {
@@ -880,28 +880,28 @@ namespace GameServer
             {
                 GrantedRewards granted = new GrantedRewards();
 
-                EncounterReward edgePayout;
+                EncounterReward reward;
                 if(initialLevel)
                 {
                     // battleIndex picks a tuning entry directly, so an out-of-range index throws.
-                    edgePayout = context.tuning.tutorial.InitialTutorialLevels[battleIndex].Rewards;
+                    reward = context.tuning.tutorial.InitialTutorialLevels[battleIndex].Rewards;
                 }
                 else
                 {
-                    edgePayout = context.tuning.tutorial.TutorialEncounterBattleSets[battleIndex].Rewards;
+                    reward = context.tuning.tutorial.TutorialEncounterBattleSets[battleIndex].Rewards;
                 }
 
-                if (edgePayout.Currency != null)
+                if (reward.Currency != null)
                 {
-                    CurrencyDict edgeCurrencyGranted = new CurrencyDict(edgePayout.Currency);
-                    gs.Currency.balance.AddCurrency(edgeCurrencyGranted);
+                    CurrencyDict currencyGranted = new CurrencyDict(reward.Currency);
+                    gs.Currency.balance.AddCurrency(currencyGranted);
 
-                    granted.SetCurrency(edgeCurrencyGranted);
+                    granted.SetCurrency(currencyGranted);
                 }
 
-                if (edgePayout.Cards != null)
+                if (reward.Cards != null)
                 {
-                    foreach (string c in edgePayout.Cards)
+                    foreach (string c in reward.Cards)
                     {
                         if (!gs.Cards.Owned.ContainsKey(c))
                         {

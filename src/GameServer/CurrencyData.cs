@@ -25,7 +25,7 @@ namespace GameServer
             balance = new CurrencyDict();
         }
 
-        internal void SetBalance(string teamid, CurrencyDict balance, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot)
+        internal void SetBalance(string teamid, CurrencyDict balance, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot)
         {
             CurrencyDict prevBalance = new CurrencyDict(this.balance);
             // Stores a copy, so later edits to the caller's dictionary do not alter the wallet.
@@ -36,9 +36,9 @@ namespace GameServer
             }
             // The one-shot callback runs even when fireChangedEvent is false. It receives no delta
             // dictionary.
-            if (onCurrencyBalaceChangedOneShot != null)
+            if (onCurrencyBalanceChangedOneShot != null)
             {
-                onCurrencyBalaceChangedOneShot(teamid, prevBalance, this.balance);
+                onCurrencyBalanceChangedOneShot(teamid, prevBalance, this.balance);
             }
         }
 
@@ -57,7 +57,7 @@ namespace GameServer
             SetBalance("", startCurrency, false, null);
         }
 
-        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
+        internal void AddToBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot = null)
         {
             // This copy must come before the in-place change. Without it, previous and new would
             // be one object and every delta would be zero.
@@ -67,13 +67,13 @@ namespace GameServer
             {
                 CurrencyBalanceChanged(teamid, prevBalance, this.balance);
             }
-            if (onCurrencyBalaceChangedOneShot != null)
+            if (onCurrencyBalanceChangedOneShot != null)
             {
-                onCurrencyBalaceChangedOneShot(teamid, prevBalance, this.balance);
+                onCurrencyBalanceChangedOneShot(teamid, prevBalance, this.balance);
             }
         }
 
-        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalaceChangedOneShot = null)
+        internal void SubtractFromBalance(string teamid, CurrencyDict currencyChange, bool fireChangedEvent, Action<string, CurrencyDict, CurrencyDict> onCurrencyBalanceChangedOneShot = null)
         {
             CurrencyDict prevBalance = new CurrencyDict(this.balance);
             balance.SubtractCurrency(currencyChange);
@@ -81,9 +81,9 @@ namespace GameServer
             {
                 CurrencyBalanceChanged(teamid, prevBalance, this.balance);
             }
-            if (onCurrencyBalaceChangedOneShot != null)
+            if (onCurrencyBalanceChangedOneShot != null)
             {
-                onCurrencyBalaceChangedOneShot(teamid, prevBalance, this.balance);
+                onCurrencyBalanceChangedOneShot(teamid, prevBalance, this.balance);
             }
         }
 

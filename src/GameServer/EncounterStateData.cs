@@ -32,10 +32,10 @@ namespace GameServer
 			
 			difficultyIndex = 0;
 			shownIndex = 1;
-			Encounter.EncounterDifficulty initialCard = (Encounter.EncounterDifficulty)(shownIndex);
-			Encounter _encounter = new Encounter(initialCard);
-			_encounter.Reset(context);
-			Active[initialCard] = _encounter;
+			Encounter.EncounterDifficulty initialDifficulty = (Encounter.EncounterDifficulty)(shownIndex);
+			Encounter encounter = new Encounter(initialDifficulty);
+			encounter.Reset(context);
+			Active[initialDifficulty] = encounter;
 			
 			AddNewEncounter(context);
 		}
@@ -54,17 +54,17 @@ namespace GameServer
 			difficultyIndex = difficultyIndex + 1;
 			shownIndex = shownIndex + 1;
 			
-			Encounter.EncounterDifficulty card = (Encounter.EncounterDifficulty)(difficultyIndex);
-			Active[card].SetEncounterActive();
+			Encounter.EncounterDifficulty difficulty = (Encounter.EncounterDifficulty)(difficultyIndex);
+			Active[difficulty].SetEncounterActive();
 
 			if(shownIndex == upperLimit)
 			{
 				return;
 			}
-			Encounter.EncounterDifficulty nextCard = (Encounter.EncounterDifficulty)(shownIndex);
-			Encounter _encounter = new Encounter(nextCard);
-			_encounter.Reset(context);
-			Active[nextCard] = _encounter;
+			Encounter.EncounterDifficulty nextDifficulty = (Encounter.EncounterDifficulty)(shownIndex);
+			Encounter encounter = new Encounter(nextDifficulty);
+			encounter.Reset(context);
+			Active[nextDifficulty] = encounter;
 		}
 		public class Encounter
 		{

@@ -203,8 +203,8 @@ namespace GameServer
 		{
 			var stateCrates = gs.Crates;
 			
-			int crateNum = tuning.crates.CrateTypes[ crateType ].QueueSize;
-			return stateCrates.CrateQueues[ crateType ].crates.Count < crateNum;
+			int cratesMax = tuning.crates.CrateTypes[ crateType ].QueueSize;
+			return stateCrates.CrateQueues[ crateType ].crates.Count < cratesMax;
 		}
 		
 		public long GetTimeUntilNextCrate( string crateType, DateTime currentTime )
@@ -957,13 +957,13 @@ namespace GameServer
 		{
 			foreach( var pair in currencies )
 			{
-				var cd = pair.Value;
+				var randomCurrency = pair.Value;
 				var prob = context.r.NextFloat();
-				if ( prob <= cd.Probability )
+				if ( prob <= randomCurrency.Probability )
 				{
 					// Values are drawn from Range[0] to Range[1], with the upper bound taken as
 					// exclusive.
-					var n = context.r.Next( cd.Range[0], cd.Range[1] );
+					var n = context.r.Next( randomCurrency.Range[0], randomCurrency.Range[1] );
 					
 					// Don't do this if it's energy, which is the only currency that can be any amount.
 					// This has to be a 5x amount so it syncs with the price per energy.

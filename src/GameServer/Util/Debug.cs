@@ -35,9 +35,9 @@ namespace GameServer.Util
         /// <summary>
         /// Throws instead of logging, so a failed check aborts the command.
         /// </summary>
-        public static void Assert(bool conditon, string Message = "")
+        public static void Assert(bool condition, string Message = "")
         {
-            if (!conditon)
+            if (!condition)
                 throw new InvalidCommandException(Message);
         }
     }
