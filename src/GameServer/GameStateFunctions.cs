@@ -169,12 +169,10 @@ namespace GameServer
 			var stateCrates = gs.Crates;
 			var tuningCrates = tuning.crates;
 			
-			count = 0;
 			var prevTime = stateCrates.CrateQueues[ crateType ].prevTime;
 			var ticksPassed = currentTime.Ticks - prevTime;
-			var timePassed = new TimeSpan( ticksPassed );
 			var waitTime = tuningCrates.CrateTypes[ crateType ].WaitTime;
-			count = (int)(timePassed.Ticks / waitTime.Ticks);
+			count = (int)(ticksPassed / waitTime.Ticks);
 			remainder = ticksPassed - ( count * waitTime.Ticks );
 
 			var cratesMax = tuningCrates.CrateTypes[ crateType ].QueueSize;
@@ -236,7 +234,6 @@ namespace GameServer
 		public float GetGoalCrateProgress( out int progress, out int target )
 		{
 			var stateCrates = gs.Crates;
-			var tuningCrates = tuning.crates;
 			var missionCrate = stateCrates.MissionCrate;
             if ( missionCrate != null )
             {
@@ -304,7 +301,6 @@ namespace GameServer
 			if ( IsGoalCrateActive() )
 			{
 				var stateCrates = gs.Crates;
-				var tuningCrates = tuning.crates;
 				var goalCrate = stateCrates.MissionCrate;
 				
 				if ( goalCrate != null )
@@ -425,7 +421,7 @@ namespace GameServer
         public int GetBalance( string currencyKey )
         {
             // A currency the player has never held reads as 0.
-            return gs.Currency.balance.@get<string, int>(currencyKey, 0);
+            return gs.Currency.balance.get(currencyKey, 0);
         }
 	}
 
@@ -517,7 +513,7 @@ namespace GameServer
             var battleCount = GetBattleCount( encounterId );
             // Example: battle index 3 of 4 battles gives 0.75; once every battle is done the value
             // reaches 1.
-            float completionPct = (float)battleIndex / (float)battleCount;
+            float completionPct = (float)battleIndex / battleCount;
 			return completionPct;
 		}
 
@@ -1033,7 +1029,7 @@ namespace GameServer
 			var isNew = false;
 			// A card already owned is left as is and reported with isNew false; duplicates are
 			// recorded but give nothing extra.
-			if ( ownedCards.@get<string, CardsStateData.Card>( cardId, null ) == null )
+			if ( ownedCards.get( cardId, null ) == null )
 			{
 				var card = new CardsStateData.Card( cardId );
 				ownedCards[ cardId ] = card;

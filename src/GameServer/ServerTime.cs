@@ -68,7 +68,7 @@ namespace GameServer
             }
             // Converts seconds to ticks. 1 s = 10,000,000 ticks, so 5 s allows a 50,000,000-tick
             // difference.
-            var toleranceTicks = secondsTolerance * 1000 * 10000;
+            var toleranceTicks = secondsTolerance * TimeSpan.TicksPerSecond;
             if (dt > toleranceTicks)
             {
                 throw new ServerTimeValidationException(string.Format("ticks: {0} utc: {1} delta:{2}, tolerance:{3}", ticks, utcNowTicks, dt, toleranceTicks));
@@ -87,8 +87,7 @@ namespace GameServer
         // The client TimeSpan.FromSeconds conversion is sensitive to large numbers so we maintain it here instead
         public static double ToUnixTime(DateTime t)
         {
-            var diff = (t - epochTime).TotalSeconds;
-            return diff;
+            return (t - epochTime).TotalSeconds;
         }
 
         public static void UpdateServerTime(double unixTime)
