@@ -1,164 +1,30 @@
-using System;
-using Newtonsoft.Json;
-using dortelor.tech;
+using GameServer.Match3;
 
 namespace GameServer
 {
-	public class CardsStateData
+	public class GameStateData
 	{
-        [JsonProperty]
-        internal hhDictionary<string, CardsStateData.Card> Owned;
-    
-		[JsonProperty]
-		internal System.Collections.Generic.List<string> Active;
-		
+        public UserData User;
+        public CurrencyData Currency;
+        public CrateStateData Crates;
+        public CardsStateData Cards;
+        public EncounterInputStateData EncounterInput;
+        public EncounterResultStateData EncounterResult;
+        public EncounterStateData Encounters;
+        public EnergyStateData Energy;
+        public TutorialStateData Tutorial;
+
+        public GameStateData()
+		{
+
+		}
+
 		/// <summary>
-		/// Resets both lists; tutorial players get the tuned starting heroes, others get a fixed
-		/// set of five. Owned.Add throws on a duplicate id.
+		/// Every section is left null, and each section's Create fills it in.
 		/// </summary>
-		internal void Create( CommandContext context )
+		public static GameStateData CreateEmpty()
 		{
-			Owned = new dortelor.tech.hhDictionary<string, CardsStateData.Card>();
-
-			Active = new System.Collections.Generic.List<string>();
-
-			if ( context.tuning.userConfig.TutorialEnabled )
-			{
-                for ( int i = 0; i < context.tuning.heroes.StartingHeroes.Count; ++i )
-                {
-                    var cardId = context.tuning.heroes.StartingHeroes[i];
-                    var card = new Card( cardId );
-                    Owned.Add( cardId, card );
-                    Active.Add( cardId );
-                }
-			}
-            else
-            {
-                var cardHeroIds = new System.Collections.Generic.List<string>
-                {
-                    "Hero001","Hero002","Hero003",
-                    "Hero004", "Hero005"
-                };
-				for ( int i=0; i<cardHeroIds.Count; ++i )
-				{
-					var cardId = cardHeroIds[i];
-					var card = new Card( cardId );
-					Owned.Add( cardId, card );
-					Active.Add( cardId );
-				}
-			}
-		}
-
-		public class Card
-		{
-		    [JsonProperty]
-		    string CardId;
-		    [JsonProperty]
-		    int Level;
-
-			public Card()
-			{
-				CardId = null;
-				// Level -1 marks a card built by the parameterless constructor, which is used when
-				// loading from JSON.
-				Level = -1;
-			}
-
-			public Card( string cardId, int level = 0 )
-			{
-				CardId = cardId;
-				Level = level;
-			}
-
-			public int GetLevel()
-			{
-				return Level;
-			}
-			
-			internal void SetLevel( int level )
-			{
-				Level = level;
-			}
-		}
-	}
-	
-	public class CrateStateData
-	{
-		/// <summary>
-		/// Each crate type has an associated queue stored in the client.  The client can use this data to show how much
-		/// time is left until the next crate is added to the queue.
-		/// </summary>
-		public hhDictionary< string, Crates > CrateQueues;
-			
-       public void Create( CommandContext context )
-		{
-			CrateQueues = new dortelor.tech.hhDictionary<string, CrateStateData.Crates>();
-
-			foreach( var typePair in context.tuning.crates.CrateTypes )
-			{
-				var crateState = new Crates();
-				// The timer is set one full WaitTime in the past so the first crate of each type
-				// is ready right away.
-				crateState.prevTime = ServerTime.UtcNowTicks - typePair.Value.WaitTime.Ticks;
-				CrateQueues.Add( typePair.Key, crateState );
-			}
-		}
-		
-		public class Crates
-		{
-			/// <summary>
-			/// The time that the last crate was added to the queue.  The client can then calculate what time they should show
-			/// until the next crate is added to the queue.  This value is subtracted from game time.
-			/// </summary>
-			/// <value>The previous time.</value>
-			public long prevTime { get; set; } // time crate was added
-			public System.Collections.Generic.List<string> crates = new System.Collections.Generic.List<string>(); // ordered, first crate is at element 0
-			public int openedCrateCount;
-		}
-		
-		// Goal crate is where we track the progress of the Goal Crate.  
-		public MissionCrateState MissionCrate;
-		
-		public enum GoalTypes
-		{
-			None = 0,
-			
-			DefeatEnemies,
-			DefeatBlock1,
-			DefeatBlock2,
-			DefeatBlock3,
-			DefeatBlock4,
-			DefeatBlock5,
-			DealDamage,
-			ActivateSkills,
-			ActivateBlock1,
-			ActivateBlock2,
-			ActivateBlock3,
-			ActivateBlock4,
-			ActivateBlock5,
-			DestroyBoosters
-		}
-		
-		public class MissionCrateState
-		{
-			public int Progress;
-			public GoalTypes Goal;
-			/// <summary>
-			/// 100 is overwritten by the constructor; it applies only if the object is created some
-			/// other way, such as loading from JSON.
-			/// </summary>
-			public int Target = 100;
-			
-			public MissionCrateState( GoalTypes goal, int target )
-			{
-				Goal = goal;
-				Target = target;
-			}
-			
-			/// <summary>
-			/// A target of zero or less makes the goal complete at once.
-			/// </summary>
-			public bool isComplete { get { return Progress >= Target; } }
+			return new GameStateData();
 		}
 	}
 }
