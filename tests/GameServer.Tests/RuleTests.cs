@@ -9,7 +9,7 @@ using dortelor.tech;
 namespace GameServer.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths that the jobs rest on.
+    /// The rules, branches and error paths that the features rest on.
     /// </summary>
     public class RuleTests
     {

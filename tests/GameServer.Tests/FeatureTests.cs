@@ -10,9 +10,9 @@ using Difficulty = GameServer.EncounterStateData.Encounter.EncounterDifficulty;
 namespace GameServer.Tests
 {
     /// <summary>
-    /// One test for each job the library offers, run as a caller runs it.
+    /// One test for each feature the library offers, run as a caller runs it.
     /// </summary>
-    public class JobTests
+    public class FeatureTests
     {
         [Fact]
         public void NewPlayer_IsFilledFromTuning()
